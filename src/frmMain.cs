@@ -1,0 +1,163 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Windows.Forms;
+
+namespace FixJavaFilePolicy
+{
+    public partial class frmMain : Form
+    {
+        #region CAMPI
+
+        private string _zipUrl = "https://downloads.vendor.example/servizio/Java/PolicyJava8.zip";
+
+        #endregion
+
+        #region PROPRIETA
+
+        #region IsAzure
+
+        private static bool IsAzure
+        {
+            get { return File.Exists(@"C:\Gb\azure.gb"); }
+        }
+
+        #endregion
+
+        #region IsCloud
+
+        private static bool IsCloud
+        {
+            get { return File.Exists(@"C:\Gb\gbcloud.gb"); }
+        }
+
+        #endregion
+
+        #region Licenza
+
+        private string Licenza
+        {
+            get { return txtLicenza.Text; }
+        }
+
+        #endregion
+
+        #endregion
+
+        #region COSTRUTTORI
+
+        public frmMain()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+
+        #region METODI
+
+        #region OpenExplorerSelectingFile
+
+        public static void OpenExplorerSelectingFile(string fullFileName)
+        {
+            // Quotes are stripped so the path cannot close the quoted /select argument early.
+            var safeFileName = (fullFileName ?? string.Empty).Replace("\"", string.Empty);
+            System.Diagnostics.Process.Start("explorer.exe", "/select,\"" + safeFileName + "\"");
+        }
+
+        #endregion
+
+        #endregion
+
+        #region EVENTI
+
+        #region btnFix_Click
+
+        private void btnFix_Click(object sender, EventArgs e)
+        {
+            if (IsCloud && string.IsNullOrEmpty(txtLicenza.Text))
+            {
+                MessageBox.Show("Licenza non valida", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
+
+            Cursor.Current = Cursors.WaitCursor;
+
+            try
+            {
+                // GetTempFileName creates an empty .tmp file; the download goes to that name plus
+                // ".zip".
+                var zipPath = Path.GetTempFileName() + ".zip";
+
+                // Hosted installs live under a per-licence folder, on E: for Azure and C:
+                // otherwise. Example: licence "123" on Azure gives E:\GB-CLI\123\GB.
+                var minPath = IsCloud ? (IsAzure ? @"E:\GB-CLI\" : @"C:\GB-CLI\") + Licenza + @"\GB" : @"C:";
+                var policyPath = minPath + @"\Entratel-Multifile\prog\Policy_Java\PolicyJava8";
+
+
+                var policyPrefixPath = policyPath + @"_prefix";
+
+                if (MessageBox.Show(this, "Il fix verrò applicato alla cartella " + policyPath, Text, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK)
+                {
+                    var webClient = new WebClient();
+                    webClient.DownloadFile(_zipUrl, zipPath);
+
+                    // Only one backup is kept: an earlier _prefix copy is deleted so the move can
+                    // succeed.
+                    if (Directory.Exists(policyPrefixPath))
+                        Directory.Delete(policyPrefixPath, true);
+
+                    // Keeps the current policy as the _prefix backup; throws if policyPath is
+                    // missing, before anything is extracted.
+                    Directory.Move(policyPath, policyPrefixPath);
+
+                    // Extracts into the parent folder, so the zip must hold a top-level
+                    // PolicyJava8 entry to recreate policyPath. ExtractToDirectory throws if any
+                    // entry's file already exists, which is why the old folder is moved aside
+                    // first.
+                    ZipFile.ExtractToDirectory(zipPath, policyPath.Replace("PolicyJava8", ""));
+                    MessageBox.Show(this, "Fix effettuato", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    OpenExplorerSelectingFile(policyPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, "Fix fallito", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(this, ex.Message + Environment.NewLine + ex.StackTrace, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+
+            Cursor.Current = Cursors.Default;
+
+            // The form closes after every attempt, whether it succeeded, failed or was cancelled.
+            Close();
+        }
+
+        #endregion
+
+        #region frm_Shown
+
+        private void frm_Shown(object sender, EventArgs e)
+        {
+            txtLicenza.Focus();
+
+            txtLicenza.Visible = IsCloud;
+            // Without the licence box, the button is moved to sit alone in the form.
+            if (!txtLicenza.Visible) btnFix.Location = new System.Drawing.Point(75, 19);
+        }
+
+        #endregion
+
+        #region txtLicenza_KeyDown
+
+        private void txtLicenza_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode != Keys.Return) return;
+
+            btnFix_Click(btnFix, EventArgs.Empty);
+        }
+
+        #endregion
+
+        #endregion
+    }
+}
