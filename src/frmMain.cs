@@ -10,7 +10,7 @@ namespace FixJavaFilePolicy
     {
         #region CAMPI
 
-        private string _zipUrl = "https://downloads.vendor.example/servizio/Java/PolicyJava8.zip";
+        private string _zipUrl = Environment.GetEnvironmentVariable("FIXJAVAFILEPOLICY_ZIP_URL") ?? "https://downloads.vendor.example/servizio/Java/PolicyJava8.zip";
 
         #endregion
 
