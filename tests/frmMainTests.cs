@@ -30,6 +30,13 @@ namespace FixJavaFilePolicy.Tests
             File.WriteAllText(Path.Combine(source, "local_policy.jar"), "new");
             ZipFile.CreateFromDirectory(source, "PolicyJava8.zip", CompressionLevel.Fastest, true);
             SetZipUrl("PolicyJava8.zip");
+            _timer.Tick += (sender, e) =>
+            {
+                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is frmMain) && f.Visible && f.DialogResult == DialogResult.None);
+                if (box == null) return;
+                _boxes.Add(string.Join(",", box.Controls.Cast<Control>().Select(c => c.Text)));
+                box.DialogResult = _answer;
+            };
         }
 
         public void Dispose()
@@ -133,13 +140,6 @@ namespace FixJavaFilePolicy.Tests
         private frmMain Show()
         {
             var form = new frmMain();
-            _timer.Tick += (sender, e) =>
-            {
-                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Visible && f.DialogResult == DialogResult.None);
-                if (box == null) return;
-                _boxes.Add(string.Join(",", box.Controls.Cast<Control>().Select(c => c.Text)));
-                box.DialogResult = _answer;
-            };
             _timer.Start();
             form.Show();
             Application.DoEvents();
