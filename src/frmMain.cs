@@ -83,12 +83,12 @@ namespace FixJavaFilePolicy
 
             Cursor.Current = Cursors.WaitCursor;
 
+            // The download goes to a new name in the temp folder and is deleted once the fix is
+            // over.
+            var zipPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".zip");
+
             try
             {
-                // GetTempFileName creates an empty .tmp file; the download goes to that name plus
-                // ".zip".
-                var zipPath = Path.GetTempFileName() + ".zip";
-
                 // Hosted installs live under a per-licence folder, on E: for Azure and C:
                 // otherwise. Example: licence "123" on Azure gives E:\GB-CLI\123\GB.
                 var minPath = IsCloud ? (IsAzure ? @"E:\GB-CLI\" : @"C:\GB-CLI\") + Licenza + @"\GB" : @"C:";
@@ -99,12 +99,12 @@ namespace FixJavaFilePolicy
 
                 if (MessageBox.Show(this, "Il fix verrò applicato alla cartella " + policyPath, Text, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK)
                 {
-                    var webClient = new WebClient();
-                    webClient.DownloadFile(_zipUrl, zipPath);
+                    using (var webClient = new WebClient())
+                        webClient.DownloadFile(_zipUrl, zipPath);
 
                     // Only one backup is kept: an earlier _prefix copy is deleted so the move can
-                    // succeed.
-                    if (Directory.Exists(policyPrefixPath))
+                    // succeed, but only when there is a current policy to take its place.
+                    if (Directory.Exists(policyPrefixPath) && Directory.Exists(policyPath))
                         Directory.Delete(policyPrefixPath, true);
 
                     // Keeps the current policy as the _prefix backup; throws if policyPath is
@@ -114,8 +114,21 @@ namespace FixJavaFilePolicy
                     // Extracts into the parent folder, so the zip must hold a top-level
                     // PolicyJava8 entry to recreate policyPath. ExtractToDirectory throws if any
                     // entry's file already exists, which is why the old folder is moved aside
-                    // first.
-                    ZipFile.ExtractToDirectory(zipPath, policyPath.Replace("PolicyJava8", ""));
+                    // first. If extraction fails or leaves no PolicyJava8 folder, the backup is put
+                    // back.
+                    try
+                    {
+                        ZipFile.ExtractToDirectory(zipPath, policyPath.Replace("PolicyJava8", ""));
+                        if (!Directory.Exists(Path.Combine(policyPath.Replace("PolicyJava8", ""), "PolicyJava8")))
+                            throw new DirectoryNotFoundException("PolicyJava8 non trovata nello zip");
+                    }
+                    catch
+                    {
+                        if (Directory.Exists(policyPath)) Directory.Delete(policyPath, true);
+                        Directory.Move(policyPrefixPath, policyPath);
+                        throw;
+                    }
+
                     MessageBox.Show(this, "Fix effettuato", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     OpenExplorerSelectingFile(policyPath);
                 }
@@ -124,6 +137,10 @@ namespace FixJavaFilePolicy
             {
                 MessageBox.Show(this, "Fix fallito", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 MessageBox.Show(this, ex.Message + Environment.NewLine + ex.StackTrace, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            finally
+            {
+                File.Delete(zipPath);
             }
 
             Cursor.Current = Cursors.Default;
