@@ -113,19 +113,26 @@ namespace FixJavaFilePolicy.Tests
             Assert.Equal("/select," + policy, ExplorerLog());
         }
 
+        // Without an installed policy the earlier backup stays; after a failed download or
+        // extraction the installed policy is back in place.
         [Theory]
         [InlineData(false, "PolicyJava8.zip")]
         [InlineData(true, "missing.zip")]
-        public void Fix_Failure_ReportsErrorAndExtractsNothing(bool installed, string zip)
+        [InlineData(true, "corrupt.zip")]
+        [InlineData(true, "flat.zip")]
+        public void Fix_Failure_ReportsErrorAndKeepsOldPolicy(bool installed, string zip)
         {
-            if (installed) Install(Local, "old.txt");
+            var kept = installed ? Local : Local + "_prefix";
+            Install(kept, "old.txt");
+            File.WriteAllText("corrupt.zip", "not a zip");
+            ZipFile.CreateFromDirectory(Path.Combine("zip", "PolicyJava8"), "flat.zip");
             SetZipUrl(zip);
             var form = Show();
             Find<Button>(form, "btnFix").PerformClick();
 
             Assert.Equal(new[] { "OK,Cancel", "OK", "OK" }, _boxes);
             Assert.False(File.Exists(Extracted(Local)));
-            Assert.Equal(installed, File.Exists(Path.Combine(Local, "old.txt")));
+            Assert.True(File.Exists(Path.Combine(kept, "old.txt")));
             Assert.True(form.IsDisposed);
         }
 
