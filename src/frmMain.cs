@@ -116,10 +116,11 @@ namespace FixJavaFilePolicy
                     // entry's file already exists, which is why the old folder is moved aside
                     // first. If extraction fails or leaves no PolicyJava8 folder, the backup is put
                     // back.
+                    var policyParentPath = policyPath.Replace("PolicyJava8", "");
                     try
                     {
-                        ZipFile.ExtractToDirectory(zipPath, policyPath.Replace("PolicyJava8", ""));
-                        if (!Directory.Exists(Path.Combine(policyPath.Replace("PolicyJava8", ""), "PolicyJava8")))
+                        ZipFile.ExtractToDirectory(zipPath, policyParentPath);
+                        if (!Directory.Exists(Path.Combine(policyParentPath, "PolicyJava8")))
                             throw new DirectoryNotFoundException("PolicyJava8 non trovata nello zip");
                     }
                     catch
