@@ -91,8 +91,8 @@ namespace FixJavaFilePolicy
             {
                 // Hosted installs live under a per-licence folder, on E: for Azure and C:
                 // otherwise. Example: licence "123" on Azure gives E:\GB-CLI\123\GB.
-                var minPath = IsCloud ? (IsAzure ? @"E:\GB-CLI\" : @"C:\GB-CLI\") + Licenza + @"\GB" : @"C:";
-                var policyPath = minPath + @"\Entratel-Multifile\prog\Policy_Java\PolicyJava8";
+                var rootPath = IsCloud ? (IsAzure ? @"E:\GB-CLI\" : @"C:\GB-CLI\") + Licenza + @"\GB" : @"C:";
+                var policyPath = rootPath + @"\Entratel-Multifile\prog\Policy_Java\PolicyJava8";
 
 
                 var policyPrefixPath = policyPath + @"_prefix";
